@@ -105,7 +105,7 @@ namespace AlraLio.Utility.IniFile
 
         public string GetIniFilePath(string iniFileName) => Path.Combine(Directory.CreateDirectory(m_helper.Folder).FullName, iniFileName);
 
-        public string GetDefaultFileWriterDirectory() => Directory.CreateDirectory(Path.Combine(m_helper.Folder, "Reports")).FullName.TrimEnd(Path.DirectorySeparatorChar);
+        public string GetDefaultFileWriterDirectory() => Directory.CreateDirectory(Path.Combine(m_helper.Folder, "Reports")).FullName;
     }
 
     /// <summary>

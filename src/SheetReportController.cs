@@ -111,12 +111,9 @@ namespace SheetReport
             }
         }
 
-        /// <summary>
-        /// The parameter holds the project name despite its name.
-        /// </summary>
-        private void OnProjectSelected(string strJobName)
+        private void OnProjectSelected(string strProjectName)
         {
-            m_model.ProjectNameSelected = strJobName;
+            m_model.ProjectNameSelected = strProjectName;
         }
 
         /// <summary>

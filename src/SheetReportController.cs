@@ -133,7 +133,6 @@ namespace SheetReport
         #endregion // Protected Methods
 
 
-        // METHOD-GROUP 1 -- "WHAT TO DO WHEN:" Define WHAT TO DO on matching events
         #region Events
 
         private void OnGenerateReportClicked()

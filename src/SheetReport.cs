@@ -71,8 +71,8 @@ namespace SheetReport
                 var sheetsDataSourceFactory = new SheetsDataSourceFactory();
                 // Only sheets from this data source reach the options model, which offers them for
                 // selection.
-                var oKSheetDataSource = sheetsDataSourceFactory.CreateOKSheetDataSource();
-                var modelOptions = new SheetReportOptionsModel(oKSheetDataSource, configurationSettings);
+                var okSheetDataSource = sheetsDataSourceFactory.CreateOKSheetDataSource();
+                var modelOptions = new SheetReportOptionsModel(okSheetDataSource, configurationSettings);
 
                 var optionsView = new FrmSheetReportOptions(true);
 
@@ -97,11 +97,11 @@ namespace SheetReport
                 IJobLocker jobLocker = new JobLocker(jobDataSource, waitDialogShower);
                 IResourceBundle resourceBundleATSIICore = new ResourceBundleATSIICore();
 
-                ISheetReportXmlBuilder XMLBuilder = new SheetReportXmlBuilder();
+                ISheetReportXmlBuilder xmlBuilder = new SheetReportXmlBuilder();
                 SheetReportGenerator sheetReportGenerator = new SheetReportGenerator(generator, 
                                                                                      jobDataSource, 
                                                                                      jobLocker, 
-                                                                                     XMLBuilder, 
+                                                                                     xmlBuilder, 
                                                                                      resourceBundleATSIICore);
 
                 SheetReportController controller = new SheetReportController(wizardFrmJobChooser,

@@ -180,7 +180,7 @@ namespace SheetReport
 
         #region Protected Methods (cont'd)
 
-        protected override XmlDocument GetXmlReport(AlraLio.Utility.Collections.Set setAttributes)
+        protected override XmlDocument GetXmlReport(Set setAttributes)
         {
             DBSheetReportDataSource dataSourceReport = CreateDBSheetReportDataSource(_xmlDocument);
             // The returned document replaces the field, so the declaration-only document built in
